@@ -1,0 +1,198 @@
+using Newtonsoft.Json.Linq;
+using System;
+using System.Reflection;
+
+namespace SignalStudio.Models
+{
+    /// <summary>
+    /// Writes models as JSON objects tagged with "$type", with one entry per leaf setting or
+    /// property, and reads them back.
+    /// </summary>
+    public class DisplayDataSerializer : JsonSerializer
+    {
+        public PropertyMetadataFormater Formater { get; set; }
+
+        #region Serialize
+        public override string Serialize(object model)
+        {
+            JObject ret = SerializeObject(model);
+            // A null result becomes an empty string, not null.
+            return ret != null ? ret.ToString() : "";
+        }
+
+        public override Newtonsoft.Json.Linq.JObject SerializeObject(object value)
+        {
+            JObject ret = new JObject();
+
+            ModelBase ml = value as ModelBase;
+
+            // Setting-based models are written through their Setting objects, and each setting's
+            // visitor builds its own JSON entry.
+            if (ml != null)
+            {
+                ret["$type"] = ml.GetType().FullName;
+
+                var settings = ml.GetSettings();
+                foreach (var setting in settings)
+                {
+                    // Only serializable leaf settings are written, so nested or non-serializable
+                    // settings are left out of the output.
+                    if (setting.Serializable && setting.IsLeaf)
+                    {
+                        JToken token = new JObject();
+                        var v = new SettingToJsonVisitor();
+                        setting.Visit(v);
+                        ret[setting.Name] = v.Target;
+                    }
+                }
+            }
+            else
+            {
+                // Plain objects are handled by reflection over the cached property list of the
+                // origin type.
+                Type type = ModelActivator.GetOriginType(value.GetType());
+
+                TypeItem typeItem = TypeCache.GetItem(type);
+
+                string typeName = type.Name;
+
+                ret["$type"] = type.FullName;
+
+                PropertyInfo[] props = type.GetProperties(BindingFlags.Instance
+                        | BindingFlags.Public
+                        | BindingFlags.GetProperty);
+
+                foreach (PropertyItem item in typeItem.PropertyItems)
+                {
+                    if (item.IsLeaf)
+                    {
+                        JObject objstart = new JObject();
+                        // The entry is added before the value check, so a null property still
+                        // appears as an empty object with no "Value".
+                        ret[item.Property.Name] = objstart;
+
+                        var propertyType = item.Property.PropertyType;
+                        var propertyValue = item.GetValue(value);
+                        if (propertyValue != null)
+                        {
+                            // Bool, int, long and double keep their JSON types. Enums and any
+                            // other type are written as ToString() text.
+                            if (propertyType == typeof(bool))
+                            {
+                                objstart["Value"] = (bool)propertyValue;
+                            }
+                            else if (propertyType.IsEnum)
+                            {
+                                objstart["Value"] = propertyValue.ToString();
+                            }
+                            else if (propertyType == typeof(string))
+                            {
+                                objstart["Value"] = (string)propertyValue;
+                            }
+                            else if (propertyType == typeof(int))
+                            {
+                                objstart["Value"] = (int)propertyValue;
+                            }
+                            else if (propertyType == typeof(long))
+                            {
+                                objstart["Value"] = (long)propertyValue;
+                            }
+                            else if (propertyType == typeof(double))
+                            {
+                                objstart["Value"] = (double)propertyValue;
+                            }
+                            else
+                            {
+                                objstart["Value"] = propertyValue.ToString();
+                            }
+
+                            // The formatter can add extra metadata to each property entry, and it
+                            // runs only when the value is not null.
+                            if (Formater != null)
+                            {
+                                Formater.ToJson(value, item.Property, objstart);
+                            }
+                        }
+                    }
+                }
+            }
+
+            return ret;
+        }
+        #endregion Serialize
+
+        #region Deserialize
+        public override object Deserialize(string text, object target = null)
+        {
+            // Malformed text makes JObject.Parse throw before any target is touched.
+            JObject root = JObject.Parse(text);
+
+            // With no target a new object is built from the JSON. Otherwise the existing object is
+            // updated in place.
+            if (target == null)
+            {
+                return DeserializeObject(root);
+            }
+            else
+            {
+                return DeserializeToExistObject(root, target);
+            }
+        }
+
+        protected override void UpdateSetting(JToken token, object model, PropertyItem setting)
+        {
+            if (setting.IsLeaf)
+            {
+                JToken entry = token;
+
+                // An enum name that does not parse is ignored, and the property keeps its current
+                // value.
+                if (setting.Property.PropertyType.IsEnum)
+                {
+                    string value = entry.Value<string>();
+                    var type = setting.Property.PropertyType;
+                    try
+                    {
+                        setting.SetValue(model, Enum.Parse(type, value));
+                    }
+                    catch (Exception) { }
+
+                }
+                else if (setting.Property.PropertyType == typeof(string))
+                {
+                    // Property types other than enum, string, bool, int, long and double are never
+                    // restored, even though Serialize writes them as text.
+                    setting.SetValue(model, entry.Value<string>());
+                }
+                else if (setting.Property.PropertyType == typeof(bool))
+                {
+                    setting.SetValue(model, entry.Value<bool>());
+                }
+                else if (setting.Property.PropertyType == typeof(int))
+                {
+                    setting.SetValue(model, entry.Value<int>());
+                }
+                else if (setting.Property.PropertyType == typeof(long))
+                {
+                    setting.SetValue(model, entry.Value<long>());
+                }
+                else if (setting.Property.PropertyType == typeof(double))
+                {
+                    setting.SetValue(model, entry.Value<double>());
+                }
+            }
+        }
+
+        protected override void UpdateSetting(JToken token, Setting setting)
+        {
+            if (setting.IsLeaf)
+            {
+                // The token must be the JObject written by SettingToJsonVisitor. Any other token
+                // gives a null Target to the visitor.
+                var v = new JsonToSettingVisitor(token as JObject);
+                setting.Visit(v);
+            }
+        }
+        #endregion Deserialize
+    }
+}
