@@ -8,7 +8,7 @@ namespace SignalStudio.Models
     public class CommandClient : IDisposable
     {
         private WebSocket m_websocket;
-        public Log Log { get; set; }
+        public Log Log { get; set; } = new Log();
         public event EventHandler<DataReceivedEventArgs> DataReceived;
         public event EventHandler<MessageReceivedEventArgs> MessageReceived;
         public event EventHandler<ConnectionEventArgs> Connected;

@@ -178,7 +178,7 @@ namespace SignalStudio.Models
 
             object handleData = null;
             var existData = commandModel.Data;
-            if (commandModel.CommandType == CommandType.UpdateData  || commandModel.CommandType == CommandType.Navigate || commandModel.CommandType == CommandType.Edit || commandModel.CommandType == CommandType.Edit)
+            if (commandModel.CommandType == CommandType.UpdateData  || commandModel.CommandType == CommandType.Navigate || commandModel.CommandType == CommandType.Edit || commandModel.CommandType == CommandType.Invoke)
             {
                 JsonSerializer.TreeMode = false;                
                 var sameData = JsonSerializer.DeserializeToExistObject(dataToken, existData);

@@ -15,7 +15,7 @@ namespace SignalStudio.Models
         public event EventHandler<MessageReceivedEventArgs> MessageReceived;
         public event EventHandler<ConnectionEventArgs> ClientConnected;
         public event EventHandler<ConnectionEventArgs> ClientDisconnected;
-        public LogBase Log { get; set; }
+        public LogBase Log { get; set; } = new Log();
         public IEnumerable<CommandConnection> Connections
         {
             get
@@ -59,7 +59,7 @@ namespace SignalStudio.Models
         private bool DoStart()
         {
             Stop();            
-            m_server = new WebSocketServer(Port);
+            m_server = new WebSocketServer(System.Net.IPAddress.Loopback, Port);
             m_server.WaitTime = new TimeSpan(0, 0, 30);
             m_server.KeepClean = false;
 
@@ -133,7 +133,7 @@ namespace SignalStudio.Models
 
             var onClientConnect = new EventHandler<ConnectionEventArgs>(delegate(object sender, ConnectionEventArgs e)
             {
-                SendMessage(id, true);
+                waitHandle.Set();
             });
             var onMessageReceive = new EventHandler<MessageReceivedEventArgs>(delegate(object sender, MessageReceivedEventArgs e)
             {
@@ -152,6 +152,10 @@ namespace SignalStudio.Models
                 {
                     return false;
                 }
+                // The id goes out once both ends are open: a message that reaches the client while
+                // it opens makes the WebSocket library call BeginInvoke, which .NET doesn't support.
+                waitHandle.WaitOne(2000);
+                SendMessage(id, true);
                 waitHandle.WaitOne(2000);
                 client.Disconnect();
                 return connect && valid;

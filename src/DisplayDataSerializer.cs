@@ -141,10 +141,11 @@ namespace SignalStudio.Models
 
         protected override void UpdateSetting(JToken token, object model, PropertyItem setting)
         {
-            if (setting.IsLeaf)
+            // The value stands in the entry's "Value", as SerializeObject writes it. An entry
+            // without one leaves the property as it is.
+            JToken entry = token["Value"];
+            if (setting.IsLeaf && entry != null)
             {
-                JToken entry = token;
-
                 // An enum name that does not parse is ignored, and the property keeps its current
                 // value.
                 if (setting.Property.PropertyType.IsEnum)
