@@ -14,18 +14,17 @@ namespace SignalStudio.Models.Tests
         /// <summary>
         /// Starts an SGTransport on host; only ever in the test executable (DEVELOPERS.md).
         /// </summary>
-        private SGTransport Start()
+        private void Start()
         {
             Assert.NotEqual("dotnet", Process.GetCurrentProcess().ProcessName);
             transport = new SGTransport(host);
             Assert.True(transport.Start());
-            return transport;
         }
 
         public void Dispose()
         {
-            transport.Stop();
-            transport.Dispose();
+            transport?.Stop();
+            transport?.Dispose();
         }
 
         [Fact]
