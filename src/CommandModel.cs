@@ -249,7 +249,7 @@ namespace SignalStudio.Models
 
         public bool FindHandleFrom(object start)
         {
-            var data = FindModel(start, Path.Split(','));
+            var data = FindModel(start, Path.Split(',').Select(x => x.Trim()).ToArray());
             if (data != null)
             {
                 Data = data;

@@ -187,10 +187,10 @@ namespace SignalStudio.Models
                     commandModel.Data = JsonSerializer.DeserializeObject(dataToken);
                 }
             }
-            var model = existData as ModelBase;
-            if (model != null)
+            var model = commandModel.Data as ModelBase;
+            if (commandModel.Data != null)
             {
-                if (model.Interceptor != null)
+                if (model != null && model.Interceptor != null)
                 {
                     using (model.BeginRecall())
                     {
@@ -256,7 +256,8 @@ namespace SignalStudio.Models
             else if (commandModel.CommandType == CommandType.Edit || commandModel.CommandType == CommandType.Invoke)
             {
                 JsonSerializer.TreeMode = false;
-                commandModel.Data = JsonSerializer.DeserializeObject(subObject);
+                handleData = JsonSerializer.DeserializeObject(subObject);
+                commandModel.Data = handleData;
             }
 
             return handleData;

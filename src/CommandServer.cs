@@ -97,20 +97,26 @@ namespace SignalStudio.Models
         public virtual void SendData(byte[] data, bool broadcast = true)
         {
             if (m_server == null) throw new InvalidOperationException("Server is not started.");
-            foreach (var item in m_connections)
+            lock (m_connections)
             {
-                item.SendData(data);
-                if (!broadcast) break;
+                foreach (var item in m_connections)
+                {
+                    item.SendData(data);
+                    if (!broadcast) break;
+                }
             }
         }
 
         public virtual void SendMessage(string text, bool broadcast = true)
         {
             if (m_server == null) throw new InvalidOperationException("Server is not started.");
-            foreach (var item in m_connections)
+            lock (m_connections)
             {
-                item.SendText(text);
-                if (!broadcast) break;
+                foreach (var item in m_connections)
+                {
+                    item.SendText(text);
+                    if (!broadcast) break;
+                }
             }
         }
 
@@ -191,7 +197,10 @@ namespace SignalStudio.Models
 
         private void OnClientConnected(CommandConnection connection)
         {
-            m_connections.Add(connection);
+            lock (m_connections)
+            {
+                m_connections.Add(connection);
+            }
             if (ClientConnected != null)
             {
                 ClientConnected(this, new ConnectionEventArgs(connection));
@@ -199,9 +208,12 @@ namespace SignalStudio.Models
         }
         private void OnClientDisconnected(CommandConnection connection)
         {
-            if (m_connections.Contains(connection))
+            lock (m_connections)
             {
-                m_connections.Remove(connection);
+                if (m_connections.Contains(connection))
+                {
+                    m_connections.Remove(connection);
+                }
             }
             if (ClientDisconnected != null)
             {

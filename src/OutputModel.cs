@@ -233,10 +233,9 @@ namespace SignalStudio.Models
                 {
                     var key = "_" + process.Id + "_";
                     // A file is kept once two matches are counted. Each running process whose
-                    // "_id_" appears in the name counts once. Because the second test does not
-                    // depend on the loop, a name containing this ProcessId counts once per running
-                    // process, so such a file is always kept.
-                    if (file.IndexOf(key) >= 0 || file.IndexOf(ProcessId.ToString()) >= 0)
+                    // "_id_" appears in the name counts once. A name holding this process's "_id_"
+                    // counts once per running process, so this process's own file is always kept.
+                    if (file.IndexOf(key) >= 0 || file.IndexOf("_" + ProcessId + "_") >= 0)
                     {
                         ++cnt;
                         if (cnt >= 2)

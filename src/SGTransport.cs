@@ -236,6 +236,10 @@ namespace SignalStudio.Models
         protected virtual void OnEdit(CommandModel rx, string internalPath)
         {
             var model = CommandModel.FindModel(GetHost(), internalPath);
+            if (model == null)
+            {
+                return;
+            }
             var typeItem = SignalStudio.TypeCache.GetItem(ModelActivator.GetOriginType(model.GetType()));
             var name = rx.SettingName;
 
@@ -259,7 +263,10 @@ namespace SignalStudio.Models
             var result = typeItem.TextInvoke(model, name, args);
             if (result.Sucess)
             {
+                rx.IsResponse = true;
                 rx.Result = result.ReturnText;
+                rx.CommandType = CommandType.Result;
+                Server.SendMessage(Serializer.Serialize(rx), true);
             }
         }
 

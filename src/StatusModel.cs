@@ -83,9 +83,9 @@ namespace SignalStudio.Models
             switch (level)
             {
                 case 0:
+                case 1:
                     result = TraceLevel.Verbose;
                     break;
-                case 1:
                 case 6:
                     result = TraceLevel.Off;
                     break;

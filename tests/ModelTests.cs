@@ -149,7 +149,7 @@ namespace SignalStudio.Models.Tests
         [Fact]
         public void StatusLevelsMapToTraceLevelsBothWays()
         {
-            var expected = new[] { TraceLevel.Verbose, TraceLevel.Off, TraceLevel.Info, TraceLevel.Warning, TraceLevel.Error, TraceLevel.Error, TraceLevel.Off, TraceLevel.Off };
+            var expected = new[] { TraceLevel.Verbose, TraceLevel.Verbose, TraceLevel.Info, TraceLevel.Warning, TraceLevel.Error, TraceLevel.Error, TraceLevel.Off, TraceLevel.Off };
             for (int level = 0; level < expected.Length; level++)
             {
                 Assert.Equal(expected[level], StatusModel.ToTraceLevel(level));

@@ -105,6 +105,7 @@ namespace SignalStudio.Models.Tests
             {
                 front.Client.SendMessage("{\"CommandType\":\"Edit\",\"Path\":\"Generator\",\"SettingName\":\"configure\",\"Arguments\":\"a, 3\"}");
                 FrontEnd.WaitFor(() => host.Generator.Called == "a3");
+                Assert.Equal("Result", (string)front.Receive()["CommandType"]);
 
                 var arguments = new ArgumentsModel();
                 arguments.Arguments.Add(new TextModel { Text = "b" });
@@ -112,6 +113,11 @@ namespace SignalStudio.Models.Tests
                 var invoke = new CommandModel { CommandType = CommandType.Invoke, Path = "Generator", SettingName = "Configure", Data = arguments };
                 front.Client.SendMessage(new CommandSerializer().Serialize(invoke));
                 FrontEnd.WaitFor(() => host.Generator.Called == "b4");
+            }
+
+            using (var hostless = new SGTransport(null))
+            {
+                hostless.OnMessage(null, new MessageReceivedEventArgs("{\"CommandType\":\"Invoke\",\"SettingName\":\"configure\"}"));
             }
         }
 
@@ -192,6 +198,13 @@ namespace SignalStudio.Models.Tests
                 Assert.Same(generator, local.Generator);
                 Assert.Equal(1000000.0, ((Host)root.Applications[0]).Generator.Frequency);
             }
+
+            var plain = new Plain();
+            var update = new CommandModel { CommandType = CommandType.UpdateUI, Data = new Plain { Name = "y" } };
+            Assert.Same(plain, serializer.ParseCommand(serializer.Serialize(update), new CommandModel(), plain));
+            Assert.Equal("y", plain.Name);
+            var navigate = new CommandModel { CommandType = CommandType.Navigate, Data = new NavigationModel() };
+            Assert.IsType<NavigationModel>(serializer.ParseCommand(serializer.Serialize(navigate), new CommandModel(), null));
         }
     }
 }
