@@ -249,7 +249,7 @@ namespace SignalStudio.Models
 
         public bool FindHandleFrom(object start)
         {
-            var data = FindModel(start, Path.Split(',').Select(x => x.Trim()).ToArray());
+            var data = FindModel(start, Path);
             if (data != null)
             {
                 Data = data;
