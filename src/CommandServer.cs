@@ -175,7 +175,7 @@ namespace SignalStudio.Models
 
         private string GetTestPortId()
         {
-            var current = System.Threading.Thread.CurrentThread.ManagedThreadId;
+            var current = Thread.CurrentThread.ManagedThreadId;
             return Port.ToString() + "_" + current;
         }
         

@@ -20,7 +20,7 @@ namespace SignalStudio.Models
             return ret != null ? ret.ToString() : "";
         }
 
-        public override Newtonsoft.Json.Linq.JObject SerializeObject(object value)
+        public override JObject SerializeObject(object value)
         {
             JObject ret = new JObject();
 

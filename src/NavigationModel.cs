@@ -13,13 +13,13 @@ namespace SignalStudio.Models
             get { return TargetSetting.Value; }
             set { TargetSetting.Value = value; }
         }
-        public SignalStudio.ModelCollection<PanelModel> Panels
+        public ModelCollection<PanelModel> Panels
         {
             get { return PanelsSetting.Value; }
             set { PanelsSetting.Value = value; }
         }
         public Setting<PanelModel> TargetSetting = new Setting<PanelModel>("Target").Init(new PanelModel());
-        public Setting<SignalStudio.ModelCollection<PanelModel>> PanelsSetting = new Setting<SignalStudio.ModelCollection<PanelModel>>("Panels").Init(new SignalStudio.ModelCollection<PanelModel>());
+        public Setting<ModelCollection<PanelModel>> PanelsSetting = new Setting<ModelCollection<PanelModel>>("Panels").Init(new ModelCollection<PanelModel>());
 
         /// <summary>
         /// Adds or changes the panel for key. Returns true only when something was added or

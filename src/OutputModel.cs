@@ -217,12 +217,12 @@ namespace SignalStudio.Models
 
             // The "__writing__" marker exists while the file is being written. It holds this
             // process's name and is deleted afterward.
-            string readingFileName = System.IO.Path.Combine(GetProcessListPath(), WRITING);
+            string readingFileName = Path.Combine(GetProcessListPath(), WRITING);
             Tools.WriteAllText(readingFileName, ProcessName);
 
             Tools.WriteAllText(plainLog, text);
 
-            System.IO.File.Delete(readingFileName);
+            File.Delete(readingFileName);
 
             // Cleanup pass that also covers the file just written and the marker file.
             foreach (var file in Directory.GetFiles(GetProcessListPath()))
@@ -261,7 +261,7 @@ namespace SignalStudio.Models
         /// </summary>
         public String GetProcessListPath()
         {
-            string logPath = System.IO.Path.Combine(System.IO.Path.Combine(System.IO.Path.Combine(System.IO.Path.Combine(Environment.GetFolderPath(
+            string logPath = Path.Combine(Path.Combine(Path.Combine(Path.Combine(Environment.GetFolderPath(
               Environment.SpecialFolder.ApplicationData)
               , "Keysight")
               , "PathWave")

@@ -240,7 +240,7 @@ namespace SignalStudio.Models
             {
                 return;
             }
-            var typeItem = SignalStudio.TypeCache.GetItem(ModelActivator.GetOriginType(model.GetType()));
+            var typeItem = TypeCache.GetItem(ModelActivator.GetOriginType(model.GetType()));
             var name = rx.SettingName;
 
             if (string.IsNullOrEmpty(name))
@@ -282,7 +282,7 @@ namespace SignalStudio.Models
 
         protected virtual void OnGetValue(CommandModel rx, string internalPath)
         {
-            var value = SignalStudio.TypeCache.GetPropertyValue(CommandModel.FindModel(GetHost(), internalPath), rx.SettingName);
+            var value = TypeCache.GetPropertyValue(CommandModel.FindModel(GetHost(), internalPath), rx.SettingName);
             if (value != null)
             {
                 rx.IsResponse = true;
@@ -294,7 +294,7 @@ namespace SignalStudio.Models
 
         protected virtual void OnSetValue(CommandModel rx, string internalPath)
         {
-            SignalStudio.TypeCache.SetPropertyText(CommandModel.FindModel(GetHost(), internalPath), rx.SettingName, rx.Value);
+            TypeCache.SetPropertyText(CommandModel.FindModel(GetHost(), internalPath), rx.SettingName, rx.Value);
         }
 
         protected virtual void OnUnbindModel(CommandModel rx, string internalPath)
@@ -359,7 +359,7 @@ namespace SignalStudio.Models
             deepLevel--;
             if (deepLevel >= 0)
             {
-                foreach(var p in SignalStudio.TypeCache.GetItem(ModelActivator.GetOriginType(model.GetType())).PropertyItems)
+                foreach(var p in TypeCache.GetItem(ModelActivator.GetOriginType(model.GetType())).PropertyItems)
                 {
                     if (p.IsLeaf == false && p.IsIndexer == false)
                     {
