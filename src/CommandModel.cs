@@ -133,9 +133,8 @@ namespace SignalStudio.Models
 
         public static object FindModel(object start, string path)
         {
-            var current = start;
             var span = path.Split(',').Select(x => x.Trim()).ToArray();            
-            return FindModel(current, span);
+            return FindModel(start, span);
         }
 
         public static object FindModel(object current, string[] span)
@@ -156,10 +155,9 @@ namespace SignalStudio.Models
                     }
                 }
 
-                var model = current;
-                if (model != null)
+                if (current != null)
                 {
-                    var p = TypeCache.GetPropertyValue(model, span[i]);
+                    var p = TypeCache.GetPropertyValue(current, span[i]);
                     if (p != null)
                     {
                         current = p;
@@ -224,7 +222,6 @@ namespace SignalStudio.Models
             var item = TypeCache.GetItem(ModelActivator.GetOriginType(data.GetType()));
             var id = SettingName;
             var args = Arguments.Split(',').Select(x => x.Trim()).ToArray();
-            var handleData = Data;
             var r = new InvokerResult();
             var m =item.GetMethodItem(id, args);
             if(m!=null)

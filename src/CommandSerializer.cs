@@ -56,11 +56,9 @@ namespace SignalStudio.Models
             {
                 var setting = settings[i];
 
-                var treeMode = this.TreeMode;
-
                 if (setting.Serializable && setting.IsLeaf)
                 {
-                    if (!treeMode || setting.BuildTree)
+                    if (!TreeMode || setting.BuildTree)
                     {
                         var visitor = new GetValueVisitor(commandJson);
                         setting.Visit(visitor);

@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using System;
-using System.Reflection;
 
 namespace SignalStudio.Models
 {
@@ -39,7 +38,6 @@ namespace SignalStudio.Models
                     // settings are left out of the output.
                     if (setting.Serializable && setting.IsLeaf)
                     {
-                        JToken token = new JObject();
                         var v = new SettingToJsonVisitor();
                         setting.Visit(v);
                         ret[setting.Name] = v.Target;
@@ -54,13 +52,7 @@ namespace SignalStudio.Models
 
                 TypeItem typeItem = TypeCache.GetItem(type);
 
-                string typeName = type.Name;
-
                 ret["$type"] = type.FullName;
-
-                PropertyInfo[] props = type.GetProperties(BindingFlags.Instance
-                        | BindingFlags.Public
-                        | BindingFlags.GetProperty);
 
                 foreach (PropertyItem item in typeItem.PropertyItems)
                 {

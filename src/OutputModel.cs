@@ -187,8 +187,7 @@ namespace SignalStudio.Models
             uniqueProcessName += "_" + LibraryName;
             uniqueProcessName += ".json";
 
-            string plainLog = Path.Combine(GetProcessListPath(), uniqueProcessName);
-            return plainLog;
+            return Path.Combine(GetProcessListPath(), uniqueProcessName);
         }
 
         public virtual void Write(string fileName = "")

@@ -135,15 +135,14 @@ namespace SignalStudio.Models
             {
                 ProcessCommonMembers(setting, "EnumSetting");
 
-                Target["Value"] = (setting as Setting).ToString();
+                Target["Value"] = setting.ToString();
 
                 var arr = new JArray();
                 foreach (var item in setting.CommonValidValues)
                 {
                     // Valid values are written as integers, while "Value" is the name text.
                     // Convert.ToInt32 throws for enum values outside the int range.
-                    var i = Convert.ToInt32(item);
-                    arr.Add(i);
+                    arr.Add(Convert.ToInt32(item));
                 }
 
                 // An empty valid-value list leaves the key out entirely.
@@ -162,13 +161,12 @@ namespace SignalStudio.Models
         public override void Dispatch<T>(EnumSetting<T> setting)
         {
             ProcessCommonMembers(setting, "EnumSetting");
-            Target["Value"] = (setting).ToString();
+            Target["Value"] = setting.ToString();
 
             var arr = new JArray();
             foreach (var item in setting.CommonValidValues)
             {
-                var i = Convert.ToInt32(item);
-                arr.Add(i);
+                arr.Add(Convert.ToInt32(item));
             }
 
             if (arr.Count > 0)
