@@ -205,16 +205,16 @@ namespace SignalStudio.Models
 
         private object DoMakeData(CommandModel commandModel, JToken subObject)
         {
-            object setting = commandModel.Data;
+            object existData = commandModel.Data;
             object handleData = null;
            
             if (commandModel.CommandType == CommandType.UpdateData || commandModel.CommandType == CommandType.Navigate)
             {
                 JsonSerializer.TreeMode = false;
-                var sameData = JsonSerializer.DeserializeToExistObject(subObject, setting);
+                var sameData = JsonSerializer.DeserializeToExistObject(subObject, existData);
                 if (sameData)
                 {
-                    handleData = setting;
+                    handleData = existData;
                 }
                 else
                 {
@@ -224,10 +224,10 @@ namespace SignalStudio.Models
             }
             else if (commandModel.CommandType == CommandType.UpdateUI)
             {    
-                var sameData = DisplayDataSerializer.DeserializeToExistObject(subObject, setting);
+                var sameData = DisplayDataSerializer.DeserializeToExistObject(subObject, existData);
                 if (sameData)
                 {
-                    handleData = setting;
+                    handleData = existData;
                 }
                 else
                 {
@@ -238,10 +238,10 @@ namespace SignalStudio.Models
             else if (commandModel.CommandType == CommandType.UpdateTree)
             {
                 JsonSerializer.TreeMode = true;
-                var sameData = JsonSerializer.DeserializeToExistObject(subObject, setting);
+                var sameData = JsonSerializer.DeserializeToExistObject(subObject, existData);
                 if (sameData)
                 {
-                    handleData = setting;
+                    handleData = existData;
                 }
                 else
                 {

@@ -23,15 +23,15 @@ namespace SignalStudio.Models
         {
             JObject ret = new JObject();
 
-            ModelBase ml = value as ModelBase;
+            ModelBase model = value as ModelBase;
 
             // Setting-based models are written through their Setting objects, and each setting's
             // visitor builds its own JSON entry.
-            if (ml != null)
+            if (model != null)
             {
-                ret["$type"] = ml.GetType().FullName;
+                ret["$type"] = model.GetType().FullName;
 
-                var settings = ml.GetSettings();
+                var settings = model.GetSettings();
                 foreach (var setting in settings)
                 {
                     // Only serializable leaf settings are written, so nested or non-serializable
@@ -58,10 +58,10 @@ namespace SignalStudio.Models
                 {
                     if (item.IsLeaf)
                     {
-                        JObject objstart = new JObject();
+                        JObject entry = new JObject();
                         // The entry is added before the value check, so a null property still
                         // appears as an empty object with no "Value".
-                        ret[item.Property.Name] = objstart;
+                        ret[item.Property.Name] = entry;
 
                         var propertyType = item.Property.PropertyType;
                         var propertyValue = item.GetValue(value);
@@ -71,38 +71,38 @@ namespace SignalStudio.Models
                             // other type are written as ToString() text.
                             if (propertyType == typeof(bool))
                             {
-                                objstart["Value"] = (bool)propertyValue;
+                                entry["Value"] = (bool)propertyValue;
                             }
                             else if (propertyType.IsEnum)
                             {
-                                objstart["Value"] = propertyValue.ToString();
+                                entry["Value"] = propertyValue.ToString();
                             }
                             else if (propertyType == typeof(string))
                             {
-                                objstart["Value"] = (string)propertyValue;
+                                entry["Value"] = (string)propertyValue;
                             }
                             else if (propertyType == typeof(int))
                             {
-                                objstart["Value"] = (int)propertyValue;
+                                entry["Value"] = (int)propertyValue;
                             }
                             else if (propertyType == typeof(long))
                             {
-                                objstart["Value"] = (long)propertyValue;
+                                entry["Value"] = (long)propertyValue;
                             }
                             else if (propertyType == typeof(double))
                             {
-                                objstart["Value"] = (double)propertyValue;
+                                entry["Value"] = (double)propertyValue;
                             }
                             else
                             {
-                                objstart["Value"] = propertyValue.ToString();
+                                entry["Value"] = propertyValue.ToString();
                             }
 
                             // The formatter can add extra metadata to each property entry, and it
                             // runs only when the value is not null.
                             if (Formater != null)
                             {
-                                Formater.ToJson(value, item.Property, objstart);
+                                Formater.ToJson(value, item.Property, entry);
                             }
                         }
                     }
@@ -135,14 +135,14 @@ namespace SignalStudio.Models
         {
             // The value stands in the entry's "Value", as SerializeObject writes it. An entry
             // without one leaves the property as it is.
-            JToken entry = token["Value"];
-            if (setting.IsLeaf && entry != null)
+            JToken valueToken = token["Value"];
+            if (setting.IsLeaf && valueToken != null)
             {
                 // An enum name that does not parse is ignored, and the property keeps its current
                 // value.
                 if (setting.Property.PropertyType.IsEnum)
                 {
-                    string value = entry.Value<string>();
+                    string value = valueToken.Value<string>();
                     var type = setting.Property.PropertyType;
                     try
                     {
@@ -155,23 +155,23 @@ namespace SignalStudio.Models
                 {
                     // Property types other than enum, string, bool, int, long and double are never
                     // restored, even though Serialize writes them as text.
-                    setting.SetValue(model, entry.Value<string>());
+                    setting.SetValue(model, valueToken.Value<string>());
                 }
                 else if (setting.Property.PropertyType == typeof(bool))
                 {
-                    setting.SetValue(model, entry.Value<bool>());
+                    setting.SetValue(model, valueToken.Value<bool>());
                 }
                 else if (setting.Property.PropertyType == typeof(int))
                 {
-                    setting.SetValue(model, entry.Value<int>());
+                    setting.SetValue(model, valueToken.Value<int>());
                 }
                 else if (setting.Property.PropertyType == typeof(long))
                 {
-                    setting.SetValue(model, entry.Value<long>());
+                    setting.SetValue(model, valueToken.Value<long>());
                 }
                 else if (setting.Property.PropertyType == typeof(double))
                 {
-                    setting.SetValue(model, entry.Value<double>());
+                    setting.SetValue(model, valueToken.Value<double>());
                 }
             }
         }

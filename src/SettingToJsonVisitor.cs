@@ -19,13 +19,13 @@ namespace SignalStudio.Models
         /// </summary>
         private void ProcessCommonMembers(Setting setting, string typeName)
         {
-            JObject objstart = new JObject();
-            objstart["Name"] = setting.Name;
-            objstart["$type"] = typeName;
-            objstart["ReadOnly"] = setting.ReadOnly;
-            objstart["Visible"] = setting.Visible;
+            JObject entry = new JObject();
+            entry["Name"] = setting.Name;
+            entry["$type"] = typeName;
+            entry["ReadOnly"] = setting.ReadOnly;
+            entry["Visible"] = setting.Visible;
 
-            Target = objstart;
+            Target = entry;
         }
 
         #region BoolSetting
