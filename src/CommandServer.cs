@@ -48,10 +48,10 @@ namespace SignalStudio.Models
             {
                 return DoStart();
             }
-            var start = NetTools.GetUsablePort(Port, 20, 200);
-            if (start > 0)
+            var usablePort = NetTools.GetUsablePort(Port, 20, 200);
+            if (usablePort > 0)
             {
-                Port = start;
+                Port = usablePort;
                 return DoStart();
             }
             return false;

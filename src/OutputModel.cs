@@ -205,23 +205,23 @@ namespace SignalStudio.Models
             // earlier JsonFileName value.
             var text = js.Serialize(this);
 
-            string plainLog = buildFullName();
+            string jsonFileName = buildFullName();
 
             if (fileName.Length != 0)
             {
-                plainLog = fileName;
+                jsonFileName = fileName;
             }
 
-            JsonFileName = plainLog;
+            JsonFileName = jsonFileName;
 
             // The "__writing__" marker exists while the file is being written. It holds this
             // process's name and is deleted afterward.
-            string readingFileName = Path.Combine(GetProcessListPath(), WRITING);
-            Tools.WriteAllText(readingFileName, ProcessName);
+            string writingFileName = Path.Combine(GetProcessListPath(), WRITING);
+            Tools.WriteAllText(writingFileName, ProcessName);
 
-            Tools.WriteAllText(plainLog, text);
+            Tools.WriteAllText(jsonFileName, text);
 
-            File.Delete(readingFileName);
+            File.Delete(writingFileName);
 
             // Cleanup pass that also covers the file just written and the marker file.
             foreach (var file in Directory.GetFiles(GetProcessListPath()))
@@ -260,15 +260,15 @@ namespace SignalStudio.Models
         /// </summary>
         public String GetProcessListPath()
         {
-            string logPath = Path.Combine(Path.Combine(Path.Combine(Path.Combine(Environment.GetFolderPath(
+            string processListPath = Path.Combine(Path.Combine(Path.Combine(Path.Combine(Environment.GetFolderPath(
               Environment.SpecialFolder.ApplicationData)
               , "Keysight")
               , "PathWave")
               , "SignalGenerator")
               , "ProcessList");
 
-            StaticMethods.CreateDirectory(logPath);
-            return logPath;
+            StaticMethods.CreateDirectory(processListPath);
+            return processListPath;
         }
     }
 }
